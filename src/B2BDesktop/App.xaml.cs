@@ -20,8 +20,10 @@ namespace SELTEZA.B2BDesktop
                 var profileStore = new ProfileStore();
                 var requestedProfileId = CommandLine.GetProfileId(e.Args);
 
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
                 if (await TryUpdateAsync(requestedProfileId))
                     return;
+                ShutdownMode = ShutdownMode.OnLastWindowClose;
 
                 if (!string.IsNullOrWhiteSpace(requestedProfileId))
                 {
