@@ -1,8 +1,10 @@
+using System.Configuration;
+
 namespace SELTEZA.B2BDesktop.Infrastructure;
 
 public static class AppConstants
 {
-    public const string PanelBaseUrl = "https://panel.vendor.example";
+    public static readonly string PanelBaseUrl = ConfigurationManager.AppSettings["PanelBaseUrl"] ?? "https://panel.vendor.example";
     public const string PanelDesktopQueryPath = "/Musteri/MasaustuSorgu";
     public const string PanelDesktopVersionPath = "/Musteri/MasaustuVersiyonKontrol";
     public const string PanelDesktopInstallerPath = "/Musteri/Masaustu";

@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
+using SELTEZA.B2BDesktop.Infrastructure;
 
 namespace SELTEZA.B2BDesktop.Services
 {
@@ -18,7 +19,7 @@ namespace SELTEZA.B2BDesktop.Services
 
         public async Task<Uri> DiscoverCompanyAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            var panelUri = new Uri(new Uri("https://panel.vendorportal.example"), "/Musteri/MasaustuSorgu");
+            var panelUri = new Uri(new Uri(AppConstants.PanelBaseUrl), AppConstants.PanelDesktopQueryPath);
 
             using (var content = new StringContent(string.Empty, System.Text.Encoding.UTF8, "application/json"))
             using (var response = await _httpClient.PostAsync(panelUri, content, cancellationToken))
