@@ -56,6 +56,7 @@ namespace SELTEZA.B2BDesktop.Tests
                 Thread.Sleep(100);
             Assert.Equal(_profile.BaseUrl + "/Login/HizliGiris/" + plasiyerGuid, File.ReadAllText(opened).Trim());
             Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\Clients\StartMenuInternet\TestTarayici");
+            Directory.Delete(dir, true);
         }
 
         [Fact]

@@ -41,6 +41,7 @@ namespace SELTEZA.B2BDesktop.Tests
             File.WriteAllBytes(StandIn.Server.InstallerFile, new byte[1024]);
             var small = await Assert.ThrowsAsync<InvalidOperationException>(() => service.DownloadInstallerAsync(InstallerVersion, null));
             Assert.Contains("geçersiz", small.Message);
+            File.Delete(StandIn.Server.InstallerFile);
 
             StandIn.Server.LatestVersion = "yok";
             await Assert.ThrowsAsync<InvalidOperationException>(() => service.CheckAsync());

@@ -21,7 +21,7 @@ namespace SELTEZA.B2BDesktop.Services
             shortcut.TargetPath = exePath;
             shortcut.Arguments = "--profile " + profile.ProfileId;
             shortcut.WorkingDirectory = Path.GetDirectoryName(exePath);
-            if (!string.IsNullOrWhiteSpace(profile.IconFilePath) && File.Exists(profile.IconFilePath))
+            if (File.Exists(profile.IconFilePath))
                 shortcut.IconLocation = profile.IconFilePath;
             shortcut.Save();
         }
