@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
+using SELTEZA.B2BDesktop.Infrastructure;
 using SELTEZA.B2BDesktop.Models;
 
 namespace SELTEZA.B2BDesktop.Services
@@ -53,7 +54,7 @@ namespace SELTEZA.B2BDesktop.Services
 
         private async Task<string> ReadCompanyNameAsync(Uri companyBaseUri, CancellationToken cancellationToken)
         {
-            var uri = new Uri(companyBaseUri, "/Login/MasaustuName");
+            var uri = new Uri(companyBaseUri, AppConstants.CompanyDesktopNamePath);
             using (var response = await _httpClient.GetAsync(uri, cancellationToken))
             {
                 response.EnsureSuccessStatusCode();

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
+using SELTEZA.B2BDesktop.Infrastructure;
 using SELTEZA.B2BDesktop.Models;
 
 namespace SELTEZA.B2BDesktop.Services
@@ -28,7 +29,7 @@ namespace SELTEZA.B2BDesktop.Services
                 throw new ArgumentNullException("profile");
 
             var device = await _deviceIdentityService.GetOrCreateAsync(cancellationToken);
-            var requestUri = new Uri(new Uri(profile.BaseUrl.TrimEnd('/') + "/"), "/Login/GetJsonCari".TrimStart('/'));
+            var requestUri = new Uri(new Uri(profile.BaseUrl.TrimEnd('/') + "/"), AppConstants.CompanyDesktopLoginPath.TrimStart('/'));
 
             var form = new Dictionary<string, string>
             {
@@ -87,7 +88,7 @@ namespace SELTEZA.B2BDesktop.Services
             if (result == null || string.IsNullOrWhiteSpace(result.PlasiyerGuid))
                 throw new InvalidOperationException("Hızlı giriş bilgisi boş.");
 
-            var targetUrl = profile.BaseUrl.TrimEnd('/') + "/Login/HizliGiris/" + Uri.EscapeDataString(result.PlasiyerGuid);
+            var targetUrl = profile.BaseUrl.TrimEnd('/') + AppConstants.CompanyFastLoginPath + Uri.EscapeDataString(result.PlasiyerGuid);
 
             if (browser != null && !string.IsNullOrWhiteSpace(browser.ExecutablePath) && File.Exists(browser.ExecutablePath))
             {
