@@ -21,8 +21,7 @@ namespace SELTEZA.B2BDesktop.Services
                 {
                     var json = File.ReadAllText(AppPaths.DeviceFile);
                     var existing = _serializer.Deserialize<DeviceIdentity>(json);
-                    Guid guid;
-                    if (existing != null && Guid.TryParse(existing.DeviceGuid, out guid))
+                    if (existing != null && Guid.TryParse(existing.DeviceGuid, out _))
                         return Task.FromResult(existing);
                 }
                 catch

@@ -107,9 +107,9 @@ namespace SELTEZA.B2BDesktop.Views
             await OpenCompanyAsync(uri);
         }
 
-        private async void ManualUrlTextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private async void ManualUrlTextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == System.Windows.Input.Key.Return)
+            if (e.Key == Key.Return)
             {
                 e.Handled = true;
                 if (_busy)
